@@ -1,0 +1,11 @@
+namespace Solletra
+{
+	internal enum jeMesID
+	{
+		Start,
+		Move,
+		End,
+		Ava,
+		Point
+	}
+}
