@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using Cmn;
 
 namespace Solletra{
@@ -56,27 +55,27 @@ namespace Solletra{
 			DrawOrder = 50;
 
 			//画面中心
-			jG.RX = jG.SM.ScreenCenter.X;
-			jG.RY = jG.SM.ScreenCenter.Y;
+			GameGlobals.RangeX = GameGlobals.Screens.ScreenCenter.X;
+			GameGlobals.RangeY = GameGlobals.Screens.ScreenCenter.Y;
 			//画面内に収まるカメラ位置
-			jG.CameraDefLen = jG.RX*(float)Math.Acos(MathHelper.ToRadians(45));
-			jG.CameraLen = jG.CameraInitLen;
+			GameGlobals.CameraDefLen = GameGlobals.RangeX*(float)Math.Acos(MathHelper.ToRadians(45));
+			GameGlobals.CameraLen = GameGlobals.CameraInitLen;
 
 			//射影行列
-			jG.ProjectionMtx = Matrix.CreatePerspectiveFieldOfView(
+			GameGlobals.ProjectionMtx = Matrix.CreatePerspectiveFieldOfView(
 				// 画角
 				MathHelper.ToRadians(45),
 				// Aspect比：画面サイズに合わせる
-				jG.SM.GraphicsDevice.Viewport.AspectRatio,
+				GameGlobals.Screens.GraphicsDevice.Viewport.AspectRatio,
 				// 近いクリッピング平面
 				0.5f,
 				// 遠いクリッピング平面
 				10000);
 
 			//カメラの位置
-			jG.CamPos = new Vector3(0, 0, jG.CameraLen);
+			GameGlobals.CamPos = new Vector3(0, 0, GameGlobals.CameraLen);
 			CreatePlayer();
-			jG.YureCnt = 0;
+			GameGlobals.YureCnt = 0;
 			CamSet();
 
 			jC.SoundMgr.Play("kouti");
@@ -89,28 +88,28 @@ namespace Solletra{
 			//カメラの向きを指定する
 
 			//ピクセルから単位の変換
-			float Alfa = (float)Math.Cos(MathHelper.ToRadians(45))*jG.CameraLen;
-			jG.AScale = Alfa/jG.RX;		//0.25単位=100ピクセル
-			jG.Scale = 1/jG.AScale;
+			float Alfa = (float)Math.Cos(MathHelper.ToRadians(45))*GameGlobals.CameraLen;
+			GameGlobals.AScale = Alfa/GameGlobals.RangeX;		//0.25単位=100ピクセル
+			GameGlobals.Scale = 1/GameGlobals.AScale;
 
-			jG.CamPos.Z = -jG.CameraLen;
+			GameGlobals.CamPos.Z = -GameGlobals.CameraLen;
 
 			//ラグ付きのはず
-			Vector3 cameraPosition = jG.CamPos;
-			if (jG.YureCnt >= 1){
-				jG.YureCnt--;
-				jG.CamPos.X = jC.Range(jC.Rand,-10.1f,10.1f);
-				jG.CamPos.Y = jC.Range(jC.Rand,-10.1f,10.1f);
+			Vector3 cameraPosition = GameGlobals.CamPos;
+			if (GameGlobals.YureCnt >= 1){
+				GameGlobals.YureCnt--;
+				GameGlobals.CamPos.X = jC.Range(jC.Rand,-10.1f,10.1f);
+				GameGlobals.CamPos.Y = jC.Range(jC.Rand,-10.1f,10.1f);
 			}
 
 			Vector3 LookAt = Vector3.Zero;
-			LookAt = jG.CamPos;
+			LookAt = GameGlobals.CamPos;
 			LookAt.Z = 0;
 			//カメラの回転
 			Vector3 cameraUpDirection = -Vector3.UnitY;
 
 			//ビュー行列
-			jG.ViewMtx = Matrix.CreateLookAt(
+			GameGlobals.ViewMtx = Matrix.CreateLookAt(
 				cameraPosition,LookAt,cameraUpDirection);
 		}
 		
@@ -125,8 +124,8 @@ namespace Solletra{
 				First = false;
 
 				V2 = new Vector2(
-					jC.NextF(jG.SyncRand)*2500-1250,
-					jC.NextF(jG.SyncRand)*1200-600);
+					jC.NextF(GameGlobals.SyncRand)*2500-1250,
+					jC.NextF(GameGlobals.SyncRand)*1200-600);
 
 				Vector2 V2a;
 				foreach (Vector2 V2P in aPosAry){
@@ -146,11 +145,11 @@ namespace Solletra{
 		/// 敵を作る
 		/// </summary>
 		public void CreatePlayer(){
-			jG.PlayerList.Clear();
+			GameGlobals.PlayerList.Clear();
 
 			int ColorNo = 0;
 			SortedList<byte,NetworkGamer> SL = new SortedList<byte,NetworkGamer>();
-			foreach (NetworkGamer Gamer in jG.networkSession.AllGamers){
+			foreach (NetworkGamer Gamer in GameGlobals.networkSession.AllGamers){
 				SL.Add(Gamer.Id,Gamer);
 			}
 
@@ -166,29 +165,29 @@ namespace Solletra{
 					jC.getRGBColorFromHLS(Hue,0.9f,0.5f),
 					ColorNo+1,PI,0);
 				ColorNo++;
-				jG.PlayerList.AddLast(PI.Player);
+				GameGlobals.PlayerList.AddLast(PI.Player);
 
 				try{
-					jG.networkSession.Update();
-					if (jG.networkSession.SessionState ==
+					GameGlobals.networkSession.Update();
+					if (GameGlobals.networkSession.SessionState ==
 						NetworkSessionState.Ended){
-						jG.networkSession.Dispose();
-						jG.networkSession=null;
+						GameGlobals.networkSession.Dispose();
+						GameGlobals.networkSession=null;
 					}
 				}
 				catch (Exception e){
-					jG.errorMessage = e.Message;
-					jG.networkSession.Dispose();
-					jG.networkSession=null;
+					GameGlobals.errorMessage = e.Message;
+					GameGlobals.networkSession.Dispose();
+					GameGlobals.networkSession=null;
 				}
 			}
 
 			//1人の時敵を作る
-			jG.CPUF = false;
+			GameGlobals.CpuControlled = false;
 			if (ColorNo == 1){
-				jG.CPUF = true;
-				LinkedListNode<jPlayerInit> PIP = jG.CPUPIList.First;
-				int MinCPUNum = jG.CPUNum;
+				GameGlobals.CpuControlled = true;
+				LinkedListNode<jPlayerInit> PIP = GameGlobals.CPUPIList.First;
+				int MinCPUNum = GameGlobals.CPUNum;
 				MinCPUNum -= 3;
 				if (MinCPUNum <= 0){
 					MinCPUNum = 1;
@@ -201,7 +200,7 @@ namespace Solletra{
 					}
 					else{
 						PI = new jPlayerInit();
-						jG.CPUPIList.AddLast(PI);
+						GameGlobals.CPUPIList.AddLast(PI);
 					}
 
 					float Hue = (ColorNo/6f)%1+ColorNo/6*(1/12f);
@@ -210,9 +209,9 @@ namespace Solletra{
 						RandPos(V2Ary),
 						null,
 						jC.getRGBColorFromHLS(Hue,0.9f,0.5f),
-						ColorNo+1,PI,(jG.CPUNum>=(4)?(I+4):jG.CPUNum));
+						ColorNo+1,PI,(GameGlobals.CPUNum>=(4)?(I+4):GameGlobals.CPUNum));
 					ColorNo++;
-					jG.PlayerList.AddLast(PI.Player);
+					GameGlobals.PlayerList.AddLast(PI.Player);
 				}
 			}
 		}
@@ -235,84 +234,84 @@ namespace Solletra{
 				SendCnt--;
 			}
 			else{
-				SendCnt = jG.SendCntMax;
-				if (jG.networkSession != null){
-					foreach (LocalNetworkGamer Gamer in jG.networkSession.LocalGamers) {
+				SendCnt = GameGlobals.SendCntMax;
+				if (GameGlobals.networkSession != null){
+					foreach (LocalNetworkGamer Gamer in GameGlobals.networkSession.LocalGamers) {
 						jPlayerInit PI = Gamer.Tag as jPlayerInit;
 						if (PI != null){
 							jPlayer P = PI.Player;
 							if (P != null){
-								jG.packetWriter.Write(1);
-								jG.packetWriter.Write(P.Sikaku.Body.Position);
-								jG.packetWriter.Write(P.Sikaku.Body.Rotation);
-								jG.packetWriter.Write((char)P.State);
-								jG.packetWriter.Write(P.TamaV);
-								jG.packetWriter.Write(P.TermF);
-								Gamer.SendData(jG.packetWriter,SendDataOptions.InOrder);
+								GameGlobals.packetWriter.Write(1);
+								GameGlobals.packetWriter.Write(P.Sikaku.Body.Position);
+								GameGlobals.packetWriter.Write(P.Sikaku.Body.Rotation);
+								GameGlobals.packetWriter.Write((char)P.State);
+								GameGlobals.packetWriter.Write(P.TamaV);
+								GameGlobals.packetWriter.Write(P.TermF);
+								Gamer.SendData(GameGlobals.packetWriter,SendDataOptions.InOrder);
 							}
 						}
 					}
 				}
 			}
 
-			float At = jG.CameraInitLen+ (jG.CameraInitLen/2f) -jG.CameraLen;
-			float Katamuki = jG.CameraInitLen/At;
+			float At = GameGlobals.CameraInitLen+ (GameGlobals.CameraInitLen/2f) -GameGlobals.CameraLen;
+			float Katamuki = GameGlobals.CameraInitLen/At;
 			if (Katamuki<0.5f){Katamuki=0.5f;}
 			if (EndF){Katamuki=5f;}
 
-			jG.CameraLen -= Katamuki;
-			if (jG.Champ != null){
-				jG.CameraLen = 150;
+			GameGlobals.CameraLen -= Katamuki;
+			if (GameGlobals.Champ != null){
+				GameGlobals.CameraLen = 150;
 			}
-			if (EndF && jG.CameraLen < 70){jG.CameraLen = 70;}
+			if (EndF && GameGlobals.CameraLen < 70){GameGlobals.CameraLen = 70;}
 			CamSet();
 			jObjMgr.Update();
 
 //ブロードキャストで送るがド
 
 			//終わった勝者
-			if (EndF==false && jG.networkSession != null){
-				foreach (LocalNetworkGamer Gamer in jG.networkSession.LocalGamers) {
-					if (Gamer.IsHost && jG.PlayerList.Count <= 1){
-						if (jG.CPUF){
-							jG.CPUNum--;
+			if (EndF==false && GameGlobals.networkSession != null){
+				foreach (LocalNetworkGamer Gamer in GameGlobals.networkSession.LocalGamers) {
+					if (Gamer.IsHost && GameGlobals.PlayerList.Count <= 1){
+						if (GameGlobals.CpuControlled){
+							GameGlobals.CPUNum--;
 						}
 
-						if (jG.PlayerList.First != null){
-							if (jG.PlayerList.First.Value.Gamer != null){
-								jG.PlayerList.First.Value.PI.WinNum++;
-								jG.PlayerList.First.Value.PI.NowWinF = true;
-								if (jG.PlayerList.First.Value.PI.WinNum >= 5){
-									jG.PlayerList.First.Value.ChampionF = true;
-									if (jG.PlayerList.First.Value.PI.Ava != null){
-										jG.PlayerList.First.Value.PI.Ava.SetAnim((AvatarAnimationPreset)(jC.Rand.Next()%31));
+						if (GameGlobals.PlayerList.First != null){
+							if (GameGlobals.PlayerList.First.Value.Gamer != null){
+								GameGlobals.PlayerList.First.Value.PI.WinNum++;
+								GameGlobals.PlayerList.First.Value.PI.NowWinF = true;
+								if (GameGlobals.PlayerList.First.Value.PI.WinNum >= 5){
+									GameGlobals.PlayerList.First.Value.ChampionF = true;
+									if (GameGlobals.PlayerList.First.Value.PI.Ava != null){
+										GameGlobals.PlayerList.First.Value.PI.Ava.SetAnim((AvatarAnimationPreset)(jC.Rand.Next()%31));
 									}
-									jG.Champ = jG.PlayerList.First.Value;
+									GameGlobals.Champ = GameGlobals.PlayerList.First.Value;
 								}
-								if (jG.CPUF){
-									jG.CPUNum += 1;
-									jG.CPUNum++;
+								if (GameGlobals.CpuControlled){
+									GameGlobals.CPUNum += 1;
+									GameGlobals.CPUNum++;
 								}
 							}
 						}
 
-						if (jG.CPUNum < 1){jG.CPUNum = 1;}
+						if (GameGlobals.CPUNum < 1){GameGlobals.CPUNum = 1;}
 
 						EndF = true;
-						foreach (NetworkGamer Gamer2 in jG.networkSession.AllGamers){
+						foreach (NetworkGamer Gamer2 in GameGlobals.networkSession.AllGamers){
 							jPlayerInit PI = Gamer2.Tag as jPlayerInit;
 							if (PI != null){
-								jG.packetWriter.Write(4);
-								jG.packetWriter.Write(Gamer2.Id);
-								jG.packetWriter.Write(PI.WinNum);
-								jG.packetWriter.Write(PI.NowWinF);
-								Gamer.SendData(jG.packetWriter,SendDataOptions.Reliable);
+								GameGlobals.packetWriter.Write(4);
+								GameGlobals.packetWriter.Write(Gamer2.Id);
+								GameGlobals.packetWriter.Write(PI.WinNum);
+								GameGlobals.packetWriter.Write(PI.NowWinF);
+								Gamer.SendData(GameGlobals.packetWriter,SendDataOptions.Reliable);
 							}
 						}
 
-						jG.packetWriter.Write(2);
-						jG.packetWriter.Write(jG.Seed);
-						Gamer.SendData(jG.packetWriter,SendDataOptions.Reliable);
+						GameGlobals.packetWriter.Write(2);
+						GameGlobals.packetWriter.Write(GameGlobals.Seed);
+						Gamer.SendData(GameGlobals.packetWriter,SendDataOptions.Reliable);
 					}
 				}
 			}
@@ -326,101 +325,101 @@ namespace Solletra{
 		public override void Draw(GameTime aGT){
 			//##############################
 			//レンダーターゲットをセット
-			jG.SM.GraphicsDevice.SetRenderTarget(0,jG.GS.RenderTgt);
+			GameGlobals.Screens.GraphicsDevice.SetRenderTarget(0,GameGlobals.GameInstance.RenderTgt);
 			//スプライト描画開始
-			jG.GS.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
-			Texture2D Tex = jG.GS.BlackTexture;
+			Texture2D Tex = GameGlobals.GameInstance.BlackTexture;
 			if (FirstF){
-				Tex = jG.GS.WhiteTexture;
+				Tex = GameGlobals.GameInstance.WhiteTexture;
 			}
 			//レンダーターゲットに背景（のつもり）を描画する
-			jG.GS.ScreenManager.SpriteBatch.Draw(Tex,jG.GS.DestRect,Color.White);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Draw(Tex,GameGlobals.GameInstance.DestRect,Color.White);
 
 			//スプライト描画終了
-			jG.GS.ScreenManager.SpriteBatch.End();
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.End();
 
 			//レンダーターゲットへの描画が終わったら、先ほどのテクスチャ取得
 			if (FirstF){
 				FirstF = false;
-				jG.SM.GraphicsDevice.SetRenderTarget(0,null);
-				jG.GS.FBTex = jG.GS.RenderTgt.GetTexture();
-				jG.SM.GraphicsDevice.SetRenderTarget(0,jG.GS.RenderTgt);
+				GameGlobals.Screens.GraphicsDevice.SetRenderTarget(0,null);
+				GameGlobals.GameInstance.FBTex = GameGlobals.GameInstance.RenderTgt.GetTexture();
+				GameGlobals.Screens.GraphicsDevice.SetRenderTarget(0,GameGlobals.GameInstance.RenderTgt);
 			}
 
 			//スプライト描画開始
-			jG.GS.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.Additive);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.Additive);
 
 			//取得したテクスチャを前のフレームの残像として描画し、フェードアウトする
 			float Num1 = 0.92f;
-			jG.GS.ScreenManager.SpriteBatch.Draw(
-				jG.GS.FBTex,jG.GS.DestRect,
-				jG.GS.DestRect,new Color(Num1,Num1,Num1,1.0f));
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Draw(
+				GameGlobals.GameInstance.FBTex,GameGlobals.GameInstance.DestRect,
+				GameGlobals.GameInstance.DestRect,new Color(Num1,Num1,Num1,1.0f));
 
 			//スプライト描画終了
-			jG.GS.ScreenManager.SpriteBatch.End();
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.End();
 
 			//背景を描画
 			DrawBG();
 
 			//前のフレームの残像（レンダーターゲット）に、今回のオブジェクトを描画する
 			//スプライト描画開始
-			jG.GS.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.Additive);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.Additive);
 
 			//今回の描画を実行
 			jObjMgr.Draw();
 
 			//スプライト描画終了
-			jG.GS.ScreenManager.SpriteBatch.End();
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.End();
 
-			jG.GS.ScreenManager.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-			jG.GS.ScreenManager.GraphicsDevice.RenderState.AlphaBlendOperation =BlendFunction.Add ;
-			jG.GS.ScreenManager.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-			jG.GS.ScreenManager.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-			jG.GS.ScreenManager.GraphicsDevice.RenderState.SeparateAlphaBlendEnabled = false;
-			jG.GS.ScreenManager.GraphicsDevice.RenderState.AlphaTestEnable = true;
-			jG.GS.ScreenManager.GraphicsDevice.RenderState.AlphaFunction = CompareFunction.Greater;
-			jG.GS.ScreenManager.GraphicsDevice.RenderState.ReferenceAlpha = 0;
+			GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+			GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.AlphaBlendOperation =BlendFunction.Add ;
+			GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
+			GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+			GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.SeparateAlphaBlendEnabled = false;
+			GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.AlphaTestEnable = true;
+			GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.AlphaFunction = CompareFunction.Greater;
+			GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.ReferenceAlpha = 0;
 		
 			//三次元の描画を行う
 			jObjMgr.DrawModel();
 
-			jG.SM.GraphicsDevice.SetRenderTarget(0,null);
-			jG.GS.FBTex = jG.GS.RenderTgt.GetTexture();
-			jG.SM.GraphicsDevice.SetRenderTarget(0,jG.GS.RenderTgt);
+			GameGlobals.Screens.GraphicsDevice.SetRenderTarget(0,null);
+			GameGlobals.GameInstance.FBTex = GameGlobals.GameInstance.RenderTgt.GetTexture();
+			GameGlobals.Screens.GraphicsDevice.SetRenderTarget(0,GameGlobals.GameInstance.RenderTgt);
 
-			jG.GS.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
-			jG.GS.ScreenManager.SpriteBatch.Draw(
-				jG.GS.BlackTexture,jG.GS.DestRect,Color.White);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Draw(
+				GameGlobals.GameInstance.BlackTexture,GameGlobals.GameInstance.DestRect,Color.White);
 
 
-			jG.GS.ScreenManager.SpriteBatch.Draw(
-				jG.GS.FBTex,jG.GS.DestRect,
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Draw(
+				GameGlobals.GameInstance.FBTex,GameGlobals.GameInstance.DestRect,
 				new Color(1,1,1,1-0.007050F));
 
-			jG.GS.ScreenManager.SpriteBatch.End();
-			jG.SM.GraphicsDevice.SetRenderTarget(0,null);
-			jG.GS.FBDrawTex = jG.GS.RenderTgt.GetTexture();
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.End();
+			GameGlobals.Screens.GraphicsDevice.SetRenderTarget(0,null);
+			GameGlobals.GameInstance.FBDrawTex = GameGlobals.GameInstance.RenderTgt.GetTexture();
 
 
 
-			jG.SM.GraphicsDevice.SetRenderTarget(0,jG.GS.RenderTgtDiv);
-			jG.GS.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-			jG.GS.ScreenManager.SpriteBatch.Draw(
-				jG.GS.FBDrawTex,jG.GS.DestRectDiv,jG.GS.DestRect,Color.White);
-			jG.GS.ScreenManager.SpriteBatch.End();
+			GameGlobals.Screens.GraphicsDevice.SetRenderTarget(0,GameGlobals.GameInstance.RenderTgtDiv);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Draw(
+				GameGlobals.GameInstance.FBDrawTex,GameGlobals.GameInstance.DestRectDiv,GameGlobals.GameInstance.DestRect,Color.White);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.End();
 			
 
-			jG.SM.GraphicsDevice.SetRenderTarget(0,null);
-			jG.GS.FBTex = jG.GS.RenderTgtDiv.GetTexture();
+			GameGlobals.Screens.GraphicsDevice.SetRenderTarget(0,null);
+			GameGlobals.GameInstance.FBTex = GameGlobals.GameInstance.RenderTgtDiv.GetTexture();
 
-			jG.GS.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
-				jG.GS.ScreenManager.SpriteBatch.Draw(
-					jG.GS.FBDrawTex,jG.GS.DestRect,Color.White);
+				GameGlobals.GameInstance.ScreenManager.SpriteBatch.Draw(
+					GameGlobals.GameInstance.FBDrawTex,GameGlobals.GameInstance.DestRect,Color.White);
 
-			jG.GS.ScreenManager.SpriteBatch.End();
+			GameGlobals.GameInstance.ScreenManager.SpriteBatch.End();
 
 			base.Draw(aGT);
 		}
@@ -429,22 +428,22 @@ namespace Solletra{
 		/// 背景の描画
 		/// </summary>
 		private void DrawBG(){
-			jG.GS.basicEffect.View = jG.ViewMtx;
-			jG.GS.basicEffect.Projection = jG.ProjectionMtx;
-			jG.GS.basicEffect.World = Matrix.Identity;
-			GraphicsDevice.VertexDeclaration = jG.GS.vertexDeclaration;
-			GraphicsDevice.Vertices[0].SetSource(jG.GS.vertexBuffer, 0, VertexPositionTexture.SizeInBytes);
-			jG.GS.basicEffect.Texture = jG.GS.texture;
-			jG.GS.basicEffect.CommitChanges();
+			GameGlobals.GameInstance.basicEffect.View = GameGlobals.ViewMtx;
+			GameGlobals.GameInstance.basicEffect.Projection = GameGlobals.ProjectionMtx;
+			GameGlobals.GameInstance.basicEffect.World = Matrix.Identity;
+			GraphicsDevice.VertexDeclaration = GameGlobals.GameInstance.vertexDeclaration;
+			GraphicsDevice.Vertices[0].SetSource(GameGlobals.GameInstance.vertexBuffer, 0, VertexPositionTexture.SizeInBytes);
+			GameGlobals.GameInstance.basicEffect.Texture = GameGlobals.GameInstance.texture;
+			GameGlobals.GameInstance.basicEffect.CommitChanges();
 
-			jG.GS.basicEffect.Begin();
-			foreach (EffectPass pass in jG.GS.basicEffect.CurrentTechnique.Passes)
+			GameGlobals.GameInstance.basicEffect.Begin();
+			foreach (EffectPass pass in GameGlobals.GameInstance.basicEffect.CurrentTechnique.Passes)
 			{
 				pass.Begin();
 				GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
 				pass.End();
 			}
-			jG.GS.basicEffect.End();
+			GameGlobals.GameInstance.basicEffect.End();
 		}
 	}
 }

@@ -24,7 +24,7 @@ namespace Solletra{
 			UpdateOrder = 60;
 			//後描画
 			DrawOrder = 60;
-			if (jG.Champ != null){
+			if (GameGlobals.Champ != null){
 				WaitCnt = 750;
 				jC.SoundMgr.Play("champ");
 			}
@@ -37,8 +37,8 @@ namespace Solletra{
 		/// 更新する
 		/// </summary>
 		public override void Update(GameTime aGT){
-			if (jG.Champ != null && jG.Champ.TermF && jG.Champ.PI.Ava != null){
-				jG.Champ.PI.Ava.Update();
+			if (GameGlobals.Champ != null && GameGlobals.Champ.TermF && GameGlobals.Champ.PI.Ava != null){
+				GameGlobals.Champ.PI.Ava.Update();
 			}
 			
 			if (WaitCnt <= 0){
@@ -61,16 +61,16 @@ namespace Solletra{
 				JPF = true;
 			}
 
-			if (jG.Champ != null){
-				jG.GS.ScreenManager.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-				jG.GS.ScreenManager.GraphicsDevice.RenderState.AlphaBlendOperation =BlendFunction.Add ;
-				jG.GS.ScreenManager.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-				jG.GS.ScreenManager.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-				jG.GS.ScreenManager.GraphicsDevice.RenderState.SeparateAlphaBlendEnabled = false;
-				jG.GS.ScreenManager.GraphicsDevice.RenderState.AlphaTestEnable = true;
-				jG.GS.ScreenManager.GraphicsDevice.RenderState.AlphaFunction = CompareFunction.Greater;
-				jG.GS.ScreenManager.GraphicsDevice.RenderState.ReferenceAlpha = 0;
-				jG.Champ.DrawModel();
+			if (GameGlobals.Champ != null){
+				GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+				GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.AlphaBlendOperation =BlendFunction.Add ;
+				GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
+				GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+				GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.SeparateAlphaBlendEnabled = false;
+				GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.AlphaTestEnable = true;
+				GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.AlphaFunction = CompareFunction.Greater;
+				GameGlobals.GameInstance.ScreenManager.GraphicsDevice.RenderState.ReferenceAlpha = 0;
+				GameGlobals.Champ.DrawModel();
 				if (JPF){
 					SB.Append("チャンピオン!!"+"\n");
 				}
@@ -80,13 +80,13 @@ namespace Solletra{
 			}
 
 			bool WinF = false;
-			if (jG.networkSession != null){
-				foreach (NetworkGamer Gamer in jG.networkSession.AllGamers) {
+			if (GameGlobals.networkSession != null){
+				foreach (NetworkGamer Gamer in GameGlobals.networkSession.AllGamers) {
 					jPlayerInit PI = (jPlayerInit)Gamer.Tag;
 					if (PI != null){
 						if (PI.Player != null){
 							if (PI.NowWinF){
-								if (jG.Champ != null){
+								if (GameGlobals.Champ != null){
 									SB.Append(Gamer.Gamertag);
 								}
 								else{
@@ -118,7 +118,7 @@ namespace Solletra{
 				SB2.ToString(),
 				new Vector2(100,100),Color.White,1f));
 
-			if (jG.Champ != null){
+			if (GameGlobals.Champ != null){
 				jC.FontDMgr.Add(new jFontBuf(jC.FontDMgr.UmeFont,
 					SB.ToString(),
 					new Vector2(100,400),Color.Gold,1.5f));

@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
 using System.Globalization;
 using Microsoft.Xna.Framework.Net;
 using Cmn;
@@ -25,12 +23,12 @@ namespace Solletra
         {
             aGame.Components.Add(this);
             this.UpdateOrder = 50;
-            jG.NoCreateF = false;
-            jG.SippaiF = false;
-            jG.WaitDrawCnt = 0;
+            GameGlobals.NoCreateF = false;
+            GameGlobals.SippaiF = false;
+            GameGlobals.WaitDrawCnt = 0;
 
             //試用版モードでない時は、システムリンクのネットワークセッションを解放する
-            if (jG.networkSession != null && !Guide.IsTrialMode)
+            if (GameGlobals.networkSession != null && !Guide.IsTrialMode)
             {
                 bool GestAllowOK = false;
                 foreach (SignedInGamer gamer in SignedInGamer.SignedInGamers)
@@ -43,62 +41,62 @@ namespace Solletra
 
                 if (!GestAllowOK)
                 {
-                    if (jG.NST == NetworkSessionType.SystemLink)
+                    if (GameGlobals.NetSessionType == NetworkSessionType.SystemLink)
                     {
                         //ネットワークセッションを解放する
-                        jG.networkSession.Dispose();
-                        jG.networkSession = null;
+                        GameGlobals.networkSession.Dispose();
+                        GameGlobals.networkSession = null;
                     }
                 }
             }
 
             //----
-            if (jG.networkSession != null)
+            if (GameGlobals.networkSession != null)
             {
-                foreach (NetworkGamer gamer in jG.networkSession.AllGamers)
+                foreach (NetworkGamer gamer in GameGlobals.networkSession.AllGamers)
                 {
                     jPlayerInit p = (jPlayerInit)gamer.Tag;
                     if (p != null )
                     {
                         p.NowWinF = false;//優勝TEXT　表示無し
-                        if (jG.Champ != null )
+                        if (GameGlobals.Champ != null )
                         {
                             p.WinNum = 0;//優勝ポイント0ﾘｾｯﾄ
                         }
                     }
                 }
             }
-            jG.Champ = null;
+            GameGlobals.Champ = null;
             jC.SoundMgr.Play("itya");
         }
         //----------------------------------------------------
         public override void Update(GameTime aGT)
         {
             //---
-            if (jG.networkSession != null && !OneceF)
+            if (GameGlobals.networkSession != null && !OneceF)
             {//１回送信
                 OneceF = true;
-                foreach (LocalNetworkGamer gamer in jG.networkSession.LocalGamers)
+                foreach (LocalNetworkGamer gamer in GameGlobals.networkSession.LocalGamers)
                 {
                     //アバター情報を送信する
-                    jG.packetWriter.Write(3);
-                    jG.packetWriter.Write(gamer.SignedInGamer.Avatar.Description);
-                    gamer.SendData(jG.packetWriter, SendDataOptions.Reliable);
+                    GameGlobals.packetWriter.Write(3);
+                    GameGlobals.packetWriter.Write(gamer.SignedInGamer.Avatar.Description);
+                    gamer.SendData(GameGlobals.packetWriter, SendDataOptions.Reliable);
                 }
             }
             if (WaitCnt <= 0)
             {
-                if (jG.networkSession != null)
+                if (GameGlobals.networkSession != null)
                 {
-                    foreach (LocalNetworkGamer gamer in jG.networkSession.LocalGamers)
+                    foreach (LocalNetworkGamer gamer in GameGlobals.networkSession.LocalGamers)
                     {
                         if (gamer.IsHost)
                         {//ｾｯｼｮﾝを作ったプレイヤーが送信する
-                            jG.packetWriter.Write(0);
-                            jG.Seed = jC.Rand.Next();
-                            jG.SyncRand = new Random(jG.Seed);
-                            jG.packetWriter.Write(jG.Seed);
-                            gamer.SendData(jG.packetWriter, SendDataOptions.Reliable);
+                            GameGlobals.packetWriter.Write(0);
+                            GameGlobals.Seed = jC.Rand.Next();
+                            GameGlobals.SyncRand = new Random(GameGlobals.Seed);
+                            GameGlobals.packetWriter.Write(GameGlobals.Seed);
+                            gamer.SendData(GameGlobals.packetWriter, SendDataOptions.Reliable);
                             this.Enabled = false;
                         }
                     }
@@ -125,19 +123,19 @@ namespace Solletra
                     NowStr.AppendFormat("Trial Mode               ");
             }
             //--
-            if (jG.NST == NetworkSessionType.SystemLink)
+            if (GameGlobals.NetSessionType == NetworkSessionType.SystemLink)
                 NowStr.AppendFormat("SystemLink ");
-            else if (jG.NST == NetworkSessionType.PlayerMatch)
+            else if (GameGlobals.NetSessionType == NetworkSessionType.PlayerMatch)
                 NowStr.AppendFormat("Xbox Live Online ");
-            else if (jG.NST == NetworkSessionType.Local)
+            else if (GameGlobals.NetSessionType == NetworkSessionType.Local)
                 NowStr.AppendFormat("Local     ");
-            NowStr.AppendFormat("                                    GameLV=" + jG.CPUNum.ToString() + " \n\n");
+            NowStr.AppendFormat("                                    GameLV=" + GameGlobals.CPUNum.ToString() + " \n\n");
             //--
 
-            if (jG.networkSession != null)
+            if (GameGlobals.networkSession != null)
             {
                 SortedList<byte, NetworkGamer> slist = new SortedList<byte, NetworkGamer>();
-                foreach (NetworkGamer gamer in jG.networkSession.AllGamers)
+                foreach (NetworkGamer gamer in GameGlobals.networkSession.AllGamers)
                 {
                     slist.Add(gamer.Id, gamer);
                 }
@@ -251,7 +249,7 @@ namespace Solletra
                 }
             }
 
-            if ((jG.networkSession != null) && (jG.NST == NetworkSessionType.PlayerMatch) && (jG.networkSession.MaxGamers > jG.networkSession.AllGamers.Count))
+            if ((GameGlobals.networkSession != null) && (GameGlobals.NetSessionType == NetworkSessionType.PlayerMatch) && (GameGlobals.networkSession.MaxGamers > GameGlobals.networkSession.AllGamers.Count))
             {
                 if (JPF)
                     NowStr.AppendFormat("Xボタン(友達をこのゲームに招待) \n");
@@ -280,7 +278,7 @@ namespace Solletra
                     NowStr.AppendFormat("待ってください ");
                 else
                     NowStr.AppendFormat("Please Wait ");
-                NowStr.Append("" + jG.WaitDrawCnt);
+                NowStr.Append("" + GameGlobals.WaitDrawCnt);
             }
             //---
             jC.FontDMgr.Add(new jFontBuf(jC.FontDMgr.UmeFont, NowStr.ToString(), new Vector2(100, 100), Color.White, 1.0f));

@@ -7,12 +7,8 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using FarseerGames.FarseerPhysics;
 using FarseerGames.FarseerPhysics.Collisions;
-using FarseerGames.FarseerPhysics.Controllers;
 using FarseerGames.FarseerPhysics.Dynamics;
-using FarseerGames.FarseerPhysics.Dynamics.Springs;
 using FarseerGames.FarseerPhysics.Factories;
-using FarseerGames.FarseerPhysics.Interfaces;
-using FarseerGames.FarseerPhysics.Mathematics;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -26,7 +22,7 @@ namespace Solletra
 		public  const	int	YarareCntMax	= 200;
 		public  const	int	YarareBlendCnt	= 30;
 
-		public			jSikaku               Sikaku;
+		public			PlayerShape               Sikaku;
 			
 		public			int                   PID;
 		public			int                   GID;
@@ -121,8 +117,8 @@ namespace Solletra
 			SousaF  =LcF;			
 			
 
-			Sikaku  =new jSikaku( aPos,
-								 jG.BlackZero,
+			Sikaku  =new PlayerShape( aPos,
+								 GameGlobals.BlackZero,
 								 aCol,
 								 Vector2.Zero,
 								 GID,
@@ -134,7 +130,7 @@ namespace Solletra
 			TamaCol =aCol;						
 						
 			HevBody =BodyFactory.Instance.
-				                     CreateRectangleBody( jG.GS.PhysicsSimulator,
+				                     CreateRectangleBody( GameGlobals.GameInstance.PhysicsSimulator,
 														  Sikaku.Width,
 														  Sikaku.Height,
 														  3.0f
@@ -149,7 +145,7 @@ namespace Solletra
 			float WkDashWAI  =3.0f;
 
 
-			GeomBurst =GeomFactory.Instance.CreateRectangleGeom( jG.GS.PhysicsSimulator,
+			GeomBurst =GeomFactory.Instance.CreateRectangleGeom( GameGlobals.GameInstance.PhysicsSimulator,
 																 Sikaku.Body,
 																 Sikaku.Width  * WkBurstWAI,
 																 Sikaku.Height * WkBurstWAI,
@@ -166,7 +162,7 @@ namespace Solletra
 
 
 
-			GeomDash =GeomFactory.Instance.CreateRectangleGeom( jG.GS.PhysicsSimulator,
+			GeomDash =GeomFactory.Instance.CreateRectangleGeom( GameGlobals.GameInstance.PhysicsSimulator,
 															    HevBody,
 															    Sikaku.Width  * WkDashWAI,
 																Sikaku.Height * WkDashWAI,
@@ -182,26 +178,26 @@ namespace Solletra
 
 			BrushBurst =new RectangleBrush( ( int )( Sikaku.Width  * WkBurstWAI ),
 										    ( int )( Sikaku.Height * WkBurstWAI ),
-										    jG.BlackZero,
+										    GameGlobals.BlackZero,
 											new Color( ( byte )255, ( byte )255, ( byte )255, ( byte )255 )
 										  );
-			BrushBurst.Load( jG.SM.GraphicsDevice );
+			BrushBurst.Load( GameGlobals.Screens.GraphicsDevice );
 
 
 		   BrushDash =new RectangleBrush( 
 										  ( int )( Sikaku.Width  * WkDashWAI ),
 										  ( int )( Sikaku.Height * WkDashWAI ),
-											jG.BlackZero,
+											GameGlobals.BlackZero,
 											new Color( ( byte )50, ( byte )120, ( byte )YarareBlendCnt )
 										  );
-			BrushDash.Load( jG.SM.GraphicsDevice );											  
+			BrushDash.Load( GameGlobals.Screens.GraphicsDevice );											  
 		}
 
 		public bool BurstOnCollision( Geom geometry1,
 									  Geom geometry2,
 									  ContactList contactList )
 		{
-			jSikaku WkSK =geometry2.Body.Tag as jSikaku;
+			PlayerShape WkSK =geometry2.Body.Tag as PlayerShape;
 
 			jPlayer WkPly =WkSK.Player;
 
@@ -243,7 +239,7 @@ namespace Solletra
 									 Geom geometry2,
 									 ContactList contactList )
 		{
-			jSikaku WkSK =geometry2.Body.Tag as jSikaku;
+			PlayerShape WkSK =geometry2.Body.Tag as PlayerShape;
 
 			jPlayer WkPly =WkSK.Player;
 
@@ -277,7 +273,7 @@ namespace Solletra
 
 							WkSK.Geom.CollisionGroup =0;
 
-							WkSK.Brush =jSikaku.WhiteBrush;
+							WkSK.Brush =PlayerShape.WhiteBrush;
 						}
 
 						string[] ASnds ={"ref","ref2","ref3"};
@@ -380,15 +376,15 @@ namespace Solletra
 						
 			if( AIF )
 			{
-				if( jG.CPUNum >= 4 && 
+				if( GameGlobals.CPUNum >= 4 && 
 					Cmn.jC.Rand.Next() % 250 == 0 ||
-					AILV == 7 || jG.CPUNum == 1 )
+					AILV == 7 || GameGlobals.CPUNum == 1 )
 				{
 					DashRequestF =true;
 				}
-				else if( jG.CPUNum >= 4 && 
+				else if( GameGlobals.CPUNum >= 4 && 
 						 Cmn.jC.Rand.Next() % 250 == 0 ||
-						 AILV == 8 || jG.CPUNum == 2 )
+						 AILV == 8 || GameGlobals.CPUNum == 2 )
 				{
 					BurstRequestF =true;
 				}
@@ -477,13 +473,13 @@ namespace Solletra
 					MoveV =Vector2.Zero;
 				}								
 
-				if( jG.CPUNum >= 3 )
+				if( GameGlobals.CPUNum >= 3 )
 				{
 					if( TgtPlayer == null || Cmn.jC.Rand.Next() % 100 == 0 )
 					{
-						LinkedListNode<jPlayer> Nd =jG.PlayerList.First;
+						LinkedListNode<jPlayer> Nd =GameGlobals.PlayerList.First;
 
-						int Cnt =jG.PlayerList.Count;
+						int Cnt =GameGlobals.PlayerList.Count;
 
 						if( Cnt >= 1 )
 						{
@@ -507,7 +503,7 @@ namespace Solletra
 					}
 				}
 
-				if( TgtPlayer != null && jG.CPUNum >= 3 )
+				if( TgtPlayer != null && GameGlobals.CPUNum >= 3 )
 				{
 					TamaV =TgtPlayer.Sikaku.Body.Position - Sikaku.Body.Position;
 
@@ -613,8 +609,8 @@ namespace Solletra
 				{
 					ShotCnt =10;
 
-					new jSikaku( Sikaku.Body.Position + TamaV * 5.0f,
-								jG.BlackZero,
+					new PlayerShape( Sikaku.Body.Position + TamaV * 5.0f,
+								GameGlobals.BlackZero,
 							    TamaCol,
 								TamaV * 150000.0f + Sikaku.Body.LinearVelocity * 200.0f,
 							    GID,
@@ -732,27 +728,27 @@ namespace Solletra
 			if( Sikaku != null )
 			{
 
-				Vector3 P3 =jG.SM.Game.GraphicsDevice.Viewport.Project( 
+				Vector3 P3 =GameGlobals.Screens.Game.GraphicsDevice.Viewport.Project( 
 						 new Vector3( Sikaku.Body.Position.X, Sikaku.Body.Position.Y, 0.0f ),
-						 jG.ProjectionMtx, jG.ViewMtx, Matrix.Identity );
+						 GameGlobals.ProjectionMtx, GameGlobals.ViewMtx, Matrix.Identity );
 
 				Vector2 P2 =new Vector2(  P3.X, P3.Y );
 		
 
 				if( State == jeState.Burst )
 				{			
-					BrushBurst.Draw( jG.SM.SpriteBatch,
+					BrushBurst.Draw( GameGlobals.Screens.SpriteBatch,
 									 P2,			
 									 Sikaku.Body.Rotation,
-									 jG.Scale
+									 GameGlobals.Scale
 								   );
 				}
 				else if( State == jeState.Dash )
 				{				
-					BrushDash.Draw( jG.SM.SpriteBatch,
+					BrushDash.Draw( GameGlobals.Screens.SpriteBatch,
 									P2,			
 									Sikaku.Body.Rotation,
-									jG.Scale
+									GameGlobals.Scale
 								   );
 				}
 			}	
@@ -802,11 +798,11 @@ namespace Solletra
 
 				if( PI.Ava != null )
 				{			
-					PI.Ava.Draw( jG.ViewMtx, jG.ProjectionMtx, Mtx );
+					PI.Ava.Draw( GameGlobals.ViewMtx, GameGlobals.ProjectionMtx, Mtx );
 				}
 
-				if( jG.SeqMgr.InGame != null &&
-					jG.SeqMgr.InGame.InitWaitCnt >= 1 &&
+				if( GameGlobals.SeqMgr.InGame != null &&
+					GameGlobals.SeqMgr.InGame.InitWaitCnt >= 1 &&
 					Gamer != null
 					)
 				{
@@ -814,9 +810,9 @@ namespace Solletra
 
 					WkSB.AppendFormat( Gamer.Gamertag );
 				
-					Vector3 P3 =jG.SM.Game.GraphicsDevice.Viewport.Project( 
+					Vector3 P3 =GameGlobals.Screens.Game.GraphicsDevice.Viewport.Project( 
 							 new Vector3( Sikaku.Body.Position.X,Sikaku.Body.Position.Y, 0.0f ),
-							 jG.ProjectionMtx, jG.ViewMtx, Matrix.Identity );
+							 GameGlobals.ProjectionMtx, GameGlobals.ViewMtx, Matrix.Identity );
 
 					Vector2 P2 =new Vector2(  P3.X, P3.Y );
 					
@@ -838,7 +834,7 @@ namespace Solletra
 
 		public override void Term()
 		{
-			if( jG.PlayerList.Count >= 2 )
+			if( GameGlobals.PlayerList.Count >= 2 )
 			{
 				foreach( SignedInGamer WkD in SignedInGamer.SignedInGamers )
 				{
@@ -846,13 +842,13 @@ namespace Solletra
 				}
 			}
 
-			if( jG.PlayerList.Count >= 2 )
+			if( GameGlobals.PlayerList.Count >= 2 )
 			{						
 				string[] ADeads ={"dead1","dead2","dead3"};
 
 				Cmn.jC.SoundMgr.Play( ADeads[ Cmn.jC.Rand.Next( 0, ADeads.Length ) ] );				
 
-				jG.YureCnt =10;
+				GameGlobals.YureCnt =10;
 			} 
 
 			GeomBurst.Dispose();
@@ -861,7 +857,7 @@ namespace Solletra
 
 
 
-			jG.PlayerList.Remove( this );
+			GameGlobals.PlayerList.Remove( this );
 
 			base.Term();			
 		}

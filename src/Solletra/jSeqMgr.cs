@@ -23,7 +23,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 
 using System.IO;
@@ -64,7 +63,7 @@ namespace Solletra
         /// <summary>
         /// Results screen of the current round, created in step 2 and removed in step 3.
         /// </summary>
-        ResultScreen Kekka;
+        jKekka Kekka;
         /// <summary>
         /// Sequence step: 0 lobby, 1 start match, 2 in match, 3 results. Received Start and End
         /// messages also read and advance it.
@@ -503,7 +502,7 @@ namespace Solletra
                     // EndF is set either by the match itself or by a received End message.
                     if (InGame.EndF)
                     {
-                        Kekka = new ResultScreen(GameGlobals.Game);
+                        Kekka = new jKekka(GameGlobals.Game);
 
                         StepIndex++;
                     }
@@ -578,12 +577,12 @@ namespace Solletra
                 jPlayerInit jP = sender.Tag as jPlayerInit;
 
 
-                MessageId jMes = (MessageId)GameGlobals.packetReader.ReadInt32();
+                jeMesID jMes = (jeMesID)GameGlobals.packetReader.ReadInt32();
 
                 switch (jMes)
                 {
 
-                    case MessageId.Start:
+                    case jeMesID.Start:
                         // Every machine seeds SyncRand from the same received value, so its random
                         // sequence matches the sender's.
                         GameGlobals.Seed = GameGlobals.packetReader.ReadInt32();
@@ -596,7 +595,7 @@ namespace Solletra
                         }
 
                         break;
-                    case MessageId.Move:
+                    case jeMesID.Move:
 
                         // Move layout: position Vector2, rotation float, state char, shot Vector2,
                         // flag bool. All are read even when no player exists, so the reader stays
@@ -639,7 +638,7 @@ namespace Solletra
                             }
                         }
                         break;
-                    case MessageId.End:
+                    case jeMesID.End:
                         // The End payload is read and discarded; it is honoured only while the
                         // match is running, step 2.
                         GameGlobals.packetReader.ReadInt32();
@@ -653,7 +652,7 @@ namespace Solletra
                             }
                         }
                         break;
-                    case MessageId.Ava:
+                    case jeMesID.Ava:
                         {
                             // Reads exactly 2000 bytes of avatar description. The stored copy is
                             // compared byte by byte, and only a new or changed description
@@ -692,7 +691,7 @@ namespace Solletra
                     break;
 
                         }
-                    case MessageId.Point:
+                    case jeMesID.Point:
                         {
 
                             // Point layout: gamer Id byte, win count Int32, current-win flag bool.
