@@ -162,15 +162,11 @@ namespace Solletra.Tests
                 Assert.Equal(2, GameGlobals.SeqMgr.StepIndex);
                 Assert.Empty(p.Game.Components.OfType<jLoby>());
                 int avatars = 0, starts = 0, seed = 0;
-                PacketReader reader = new PacketReader();
-                NetworkGamer sender;
-                while (guest.LocalGamers[0].IsDataAvailable)
+                Play.Receive(guest, (id, reader) =>
                 {
-                    guest.LocalGamers[0].ReceiveData(reader, out sender);
-                    int id = reader.ReadInt32();
                     if (id == 3) avatars++;
                     if (id == 0) { starts++; seed = reader.ReadInt32(); }
-                }
+                });
                 Assert.Equal(1, avatars);
                 Assert.Equal(1, starts);
                 Assert.Equal(GameGlobals.Seed, seed);
@@ -229,19 +225,10 @@ namespace Solletra.Tests
                 Assert.Null(other.PI.Ava);
                 Assert.Equal(3, other.PI.WinNum);
 
-                PacketReader reader = new PacketReader();
-                NetworkGamer sender;
                 int moves = 0;
-                while (guest.LocalGamers[0].IsDataAvailable)
-                {
-                    guest.LocalGamers[0].ReceiveData(reader, out sender);
-                }
+                Play.Receive(guest, (id, reader) => { });
                 p.Tick((GameGlobals.SendCntMax + 1) * 4);
-                while (guest.LocalGamers[0].IsDataAvailable)
-                {
-                    guest.LocalGamers[0].ReceiveData(reader, out sender);
-                    if (reader.ReadInt32() == 1) moves++;
-                }
+                Play.Receive(guest, (id, reader) => moves += id == 1 ? 1 : 0);
                 Assert.Equal(4, moves);
 
                 Play.Send(guest, 2, 0);
@@ -266,17 +253,13 @@ namespace Solletra.Tests
                 Assert.Equal(1, other.PI.WinNum);
                 Assert.True(other.PI.NowWinF);
 
-                PacketReader reader = new PacketReader();
-                NetworkGamer sender;
                 string points = "";
                 bool end = false;
-                while (guest.LocalGamers[0].IsDataAvailable)
+                Play.Receive(guest, (id, reader) =>
                 {
-                    guest.LocalGamers[0].ReceiveData(reader, out sender);
-                    int id = reader.ReadInt32();
                     if (id == 4) points += reader.ReadByte() + ":" + reader.ReadInt32() + ":" + reader.ReadBoolean() + " ";
                     if (id == 2) end = true;
-                }
+                });
                 Assert.Equal("0:0:False 1:1:True ", points);
                 Assert.True(end);
                 guest.Dispose();

@@ -144,7 +144,10 @@ namespace Solletra.Tests
         /// </summary>
         public void ToMatch()
         {
-            ToLobby();
+            if (GameGlobals.SeqMgr == null)
+            {
+                ToLobby();
+            }
             TickUntil(() => GameGlobals.SeqMgr.InGame != null);
             Tick(121);
         }
@@ -187,6 +190,20 @@ namespace Solletra.Tests
                 if (value is byte[]) writer.Write((byte[])value);
             }
             from.LocalGamers[0].SendData(writer, SendDataOptions.Reliable);
+        }
+
+        /// <summary>
+        /// Hands every packet waiting for the console's first gamer to the reader, after its id.
+        /// </summary>
+        public static void Receive(NetworkSession session, Action<int, PacketReader> read)
+        {
+            PacketReader reader = new PacketReader();
+            NetworkGamer sender;
+            while (session.LocalGamers[0].IsDataAvailable)
+            {
+                session.LocalGamers[0].ReceiveData(reader, out sender);
+                read(reader.ReadInt32(), reader);
+            }
         }
 
         public void Dispose()
