@@ -31,7 +31,7 @@ namespace Microsoft.Xna.Framework
         void Initialize();
     }
 
-    public class GameComponent : IGameComponent, IDisposable
+    public class GameComponent : IGameComponent
     {
         public GameComponent(Game game)
         {
@@ -48,10 +48,6 @@ namespace Microsoft.Xna.Framework
         }
 
         public virtual void Update(GameTime gameTime)
-        {
-        }
-
-        public void Dispose()
         {
         }
     }
