@@ -144,8 +144,9 @@ namespace Microsoft.Xna.Framework.Net
             SharedSession session = new SharedSession();
             session.Type = sessionType;
             session.MaxGamers = maxGamers;
+            NetworkSession view = new NetworkSession(session, localGamers);
             sessions.Add(session);
-            return new NetworkSession(session, localGamers);
+            return view;
         }
 
         /// <summary>Open, not full sessions of the type that none of the gamers is in.</summary>
