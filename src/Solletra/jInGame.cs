@@ -58,7 +58,7 @@ namespace Solletra{
 			GameGlobals.RangeX = GameGlobals.Screens.ScreenCenter.X;
 			GameGlobals.RangeY = GameGlobals.Screens.ScreenCenter.Y;
 			//画面内に収まるカメラ位置
-			GameGlobals.CameraDefLen = GameGlobals.RangeX*(float)Math.Acos(MathHelper.ToRadians(45));
+			GameGlobals.CameraDefLen = GameGlobals.RangeX*(float)Math.Cos(MathHelper.ToRadians(45));
 			GameGlobals.CameraLen = GameGlobals.CameraInitLen;
 
 			//射影行列
@@ -167,9 +167,10 @@ namespace Solletra{
 				ColorNo++;
 				GameGlobals.PlayerList.AddLast(PI.Player);
 
+				if (GameGlobals.networkSession == null){continue;}
 				try{
 					GameGlobals.networkSession.Update();
-					if (GameGlobals.networkSession.SessionState ==
+					if (GameGlobals.networkSession != null && GameGlobals.networkSession.SessionState ==
 						NetworkSessionState.Ended){
 						GameGlobals.networkSession.Dispose();
 						GameGlobals.networkSession=null;

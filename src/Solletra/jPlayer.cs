@@ -493,7 +493,7 @@ namespace Solletra
 								}
 							}
 
-							for( int i =1;i < Idx;i++ )
+							for( int i =0;i < Idx;i++ )
 							{
 								Nd =Nd.Next;
 							}

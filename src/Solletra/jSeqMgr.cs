@@ -137,7 +137,7 @@ namespace Solletra
         /// </summary>
         public void RandPlay()
         {
-            if (sampleMediaLibrary == null) { return; }
+            if (sampleMediaLibrary == null) { MediaPlayer.Play(jC.SoundMgr.bgm); return; }
             bool bgmF = true;
             if (sampleMediaLibrary.Albums.Count >= 1)
             {

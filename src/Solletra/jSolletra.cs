@@ -49,12 +49,13 @@ namespace Solletra
         public override void LoadContent()
         {
             // PreserveContents keeps a render target's contents when the device switches targets,
-            // instead of leaving them undefined.
+            // instead of leaving them undefined. The back buffer takes it at the next device reset;
+            // the two targets below are made with it.
             GameGlobals.Screens.GraphicsDevice.PresentationParameters.RenderTargetUsage = RenderTargetUsage.PreserveContents;
             // Both targets match the viewport size and the back buffer's format and multisampling,
             // so they can be drawn back over it one to one.
-            RenderTgt = new RenderTarget2D(GameGlobals.Screens.GraphicsDevice, GameGlobals.Screens.GraphicsDevice.Viewport.Width, GameGlobals.Screens.GraphicsDevice.Viewport.Height, 0, GameGlobals.Screens.GraphicsDevice.PresentationParameters.BackBufferFormat, GameGlobals.Screens.GraphicsDevice.PresentationParameters.MultiSampleType, GameGlobals.Screens.GraphicsDevice.PresentationParameters.MultiSampleQuality);
-            RenderTgtDiv = new RenderTarget2D(GameGlobals.Screens.GraphicsDevice, GameGlobals.Screens.GraphicsDevice.Viewport.Width, GameGlobals.Screens.GraphicsDevice.Viewport.Height, 0, GameGlobals.Screens.GraphicsDevice.PresentationParameters.BackBufferFormat, GameGlobals.Screens.GraphicsDevice.PresentationParameters.MultiSampleType, GameGlobals.Screens.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            RenderTgt = new RenderTarget2D(GameGlobals.Screens.GraphicsDevice, GameGlobals.Screens.GraphicsDevice.Viewport.Width, GameGlobals.Screens.GraphicsDevice.Viewport.Height, 0, GameGlobals.Screens.GraphicsDevice.PresentationParameters.BackBufferFormat, GameGlobals.Screens.GraphicsDevice.PresentationParameters.MultiSampleType, GameGlobals.Screens.GraphicsDevice.PresentationParameters.MultiSampleQuality, RenderTargetUsage.PreserveContents);
+            RenderTgtDiv = new RenderTarget2D(GameGlobals.Screens.GraphicsDevice, GameGlobals.Screens.GraphicsDevice.Viewport.Width, GameGlobals.Screens.GraphicsDevice.Viewport.Height, 0, GameGlobals.Screens.GraphicsDevice.PresentationParameters.BackBufferFormat, GameGlobals.Screens.GraphicsDevice.PresentationParameters.MultiSampleType, GameGlobals.Screens.GraphicsDevice.PresentationParameters.MultiSampleQuality, RenderTargetUsage.PreserveContents);
 
             DestRect = new Rectangle(0, 0, GameGlobals.Screens.GraphicsDevice.Viewport.Width, GameGlobals.Screens.GraphicsDevice.Viewport.Height);
             // This rectangle is 1.5 times the viewport and centred on it. For 1280x720 the offsets

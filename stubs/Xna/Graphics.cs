@@ -195,7 +195,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private readonly Texture2D texture;
 
-        public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, SurfaceFormat format, MultiSampleType multiSampleType, int multiSampleQuality)
+        public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, SurfaceFormat format, MultiSampleType multiSampleType, int multiSampleQuality, RenderTargetUsage usage)
         {
             texture = new Texture2D(graphicsDevice, width, height);
         }

@@ -198,6 +198,17 @@ namespace Solletra.Tests
                 p.Tick();
                 Assert.Equal(jeState.Burst, p.Me.State);
             }
+            using (Play p = new Play())
+            {
+                NetworkSession host = NetworkSession.Create(NetworkSessionType.SystemLink,
+                    new[] { new SignedInGamer("Other", PlayerIndex.One) }, 6, 0, null);
+                p.ToLobby();
+                host.Dispose();
+                GameGlobals.SyncRand = new Random(1);
+                new jInGame(p.Game);
+                Assert.Equal(2, GameGlobals.PlayerList.Count);
+                Assert.Null(GameGlobals.networkSession);
+            }
         }
 
         [Fact]

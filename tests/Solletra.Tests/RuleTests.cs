@@ -146,6 +146,8 @@ namespace Solletra.Tests
                 GameGlobals.CPUNum = 5;
                 p.ToMatch();
                 Assert.Equal(new[] { 4, 5 }, GameGlobals.PlayerList.Where(q => q.AIF).Select(q => q.AILV));
+                jPlayer last = GameGlobals.PlayerList.Last.Value;
+                p.TickUntil(() => GameGlobals.PlayerList.Count == 3 && GameGlobals.PlayerList.Any(q => q.TgtPlayer == last));
             }
             using (Play p = new Play())
             {
