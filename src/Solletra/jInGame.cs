@@ -242,7 +242,7 @@ namespace Solletra{
 						if (PI != null){
 							jPlayer P = PI.Player;
 							if (P != null){
-								GameGlobals.packetWriter.Write(1);
+								GameGlobals.packetWriter.Write((int)jeMesID.Move);
 								GameGlobals.packetWriter.Write(P.Sikaku.Body.Position);
 								GameGlobals.packetWriter.Write(P.Sikaku.Body.Rotation);
 								GameGlobals.packetWriter.Write((char)P.State);
@@ -302,7 +302,7 @@ namespace Solletra{
 						foreach (NetworkGamer Gamer2 in GameGlobals.networkSession.AllGamers){
 							jPlayerInit PI = Gamer2.Tag as jPlayerInit;
 							if (PI != null){
-								GameGlobals.packetWriter.Write(4);
+								GameGlobals.packetWriter.Write((int)jeMesID.Point);
 								GameGlobals.packetWriter.Write(Gamer2.Id);
 								GameGlobals.packetWriter.Write(PI.WinNum);
 								GameGlobals.packetWriter.Write(PI.NowWinF);
@@ -310,7 +310,7 @@ namespace Solletra{
 							}
 						}
 
-						GameGlobals.packetWriter.Write(2);
+						GameGlobals.packetWriter.Write((int)jeMesID.End);
 						GameGlobals.packetWriter.Write(GameGlobals.Seed);
 						Gamer.SendData(GameGlobals.packetWriter,SendDataOptions.Reliable);
 					}

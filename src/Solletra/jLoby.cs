@@ -79,7 +79,7 @@ namespace Solletra
                 foreach (LocalNetworkGamer gamer in GameGlobals.networkSession.LocalGamers)
                 {
                     //アバター情報を送信する
-                    GameGlobals.packetWriter.Write(3);
+                    GameGlobals.packetWriter.Write((int)jeMesID.Ava);
                     GameGlobals.packetWriter.Write(gamer.SignedInGamer.Avatar.Description);
                     gamer.SendData(GameGlobals.packetWriter, SendDataOptions.Reliable);
                 }
@@ -92,7 +92,7 @@ namespace Solletra
                     {
                         if (gamer.IsHost)
                         {//ｾｯｼｮﾝを作ったプレイヤーが送信する
-                            GameGlobals.packetWriter.Write(0);
+                            GameGlobals.packetWriter.Write((int)jeMesID.Start);
                             GameGlobals.Seed = jC.Rand.Next();
                             GameGlobals.SyncRand = new Random(GameGlobals.Seed);
                             GameGlobals.packetWriter.Write(GameGlobals.Seed);

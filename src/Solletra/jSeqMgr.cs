@@ -926,7 +926,7 @@ namespace Solletra
 
         /// <summary>
         /// Tags every arriving gamer with a fresh jPlayerInit, the tag the packet reader later
-        /// looks up. It then sends local avatar descriptions, each starting with the integer 3,
+        /// looks up. It then sends local avatar descriptions, each starting with the Ava message id,
         /// reliably.
         /// </summary>
         public static void GamerJoinedEventHandler(object sender, GamerJoinedEventArgs e)
@@ -950,7 +950,7 @@ namespace Solletra
                     {
 
 
-                        GameGlobals.packetWriter.Write((int)3);
+                        GameGlobals.packetWriter.Write((int)jeMesID.Ava);
                         GameGlobals.packetWriter.Write(local.SignedInGamer.Avatar.Description);
 
                         local.SendData(GameGlobals.packetWriter, SendDataOptions.Reliable, e.Gamer);
@@ -964,7 +964,7 @@ namespace Solletra
 
                     if (LocalGamer != null)
                     {
-                        GameGlobals.packetWriter.Write((int)3);
+                        GameGlobals.packetWriter.Write((int)jeMesID.Ava);
                         GameGlobals.packetWriter.Write(LocalGamer.SignedInGamer.Avatar.Description);
 
                         LocalGamer.SendData(GameGlobals.packetWriter, SendDataOptions.Reliable);
