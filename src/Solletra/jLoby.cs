@@ -223,7 +223,7 @@ namespace Solletra
                     NowStr.AppendFormat(" \n");
                 }
 
-                for (int i = (cnt + 1); i < 6; i++)
+                for (int i = (cnt + 1); i < GameGlobals.maxGamers; i++)
                 {
                     NowStr.AppendFormat("[---------] \n");
                 }

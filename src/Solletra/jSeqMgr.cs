@@ -337,13 +337,13 @@ namespace Solletra
                 }
             }
 
-            for (int j = 0; j < 4; j++)
+            for (int j = 0; j < GameGlobals.maxLocalGamers; j++)
             {
                 // A Start press on any of the four pads opens the sign-in guide for up to four
                 // profiles, online profiles only, unless the guide is already up.
                 if (jC.InputMgr.IsButtonPress((PlayerIndex)(j), Buttons.Start) && !Guide.IsVisible)
                 {
-                    Guide.ShowSignIn(4, true);
+                    Guide.ShowSignIn(GameGlobals.maxLocalGamers, true);
                 }
             }
 
@@ -395,7 +395,7 @@ namespace Solletra
                 }
             }
 
-            for (int j = 0; j < 4; j++)
+            for (int j = 0; j < GameGlobals.maxLocalGamers; j++)
             {
                 // An X press sends a game invite, but only from a player-match session that still
                 // has room and while the guide is closed.
@@ -763,7 +763,7 @@ namespace Solletra
                     // Show the guide so the user can sign in.
                     if (!Guide.IsVisible)
                     {
-                        Guide.ShowSignIn(4, true);
+                        Guide.ShowSignIn(GameGlobals.maxLocalGamers, true);
                         return;
                     }
                 }
@@ -878,7 +878,7 @@ namespace Solletra
                 // Allows at most 6 gamers and no private slots, for the chosen session type.
                 GameGlobals.networkSession = NetworkSession.Create(GameGlobals.NetSessionType,
                                                           Gamer.SignedInGamers,
-                                                          6,
+                                                          GameGlobals.maxGamers,
                                                           0,
                                                           null);
 
