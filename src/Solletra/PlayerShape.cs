@@ -51,7 +51,7 @@ namespace Solletra
                 Width = 50;
                 Height = Width * 1.618f;
             }
-            Body = BodyFactory.Instance.CreateRectangleBody(GameGlobals.GameInstance.PhysicsSimulator, (float)Width, (float)Height, mass);
+            Body = BodyFactory.Instance.CreateRectangleBody(GameGlobals.GameInstance.PhysicsSimulator, Width, Height, mass);
             Body.Tag = this;
 
             // Adds an offset to the position the factory gave the body rather than replacing it.
@@ -61,7 +61,7 @@ namespace Solletra
 
             Body.Rotation = aRot;
 
-            Geom = GeomFactory.Instance.CreateRectangleGeom(GameGlobals.GameInstance.PhysicsSimulator, Body, (float)Width, (float)Height, 0);
+            Geom = GeomFactory.Instance.CreateRectangleGeom(GameGlobals.GameInstance.PhysicsSimulator, Body, Width, Height, 0);
             Geom.RestitutionCoefficient = 0.9f;
             Geom.FrictionCoefficient = 0.2f;
             Geom.CollisionGroup = CG;

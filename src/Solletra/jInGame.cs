@@ -102,8 +102,7 @@ namespace Solletra{
 				GameGlobals.CamPos.Y = jC.Range(jC.Rand,-10.1f,10.1f);
 			}
 
-			Vector3 LookAt = Vector3.Zero;
-			LookAt = GameGlobals.CamPos;
+			Vector3 LookAt = GameGlobals.CamPos;
 			LookAt.Z = 0;
 			//カメラの回転
 			Vector3 cameraUpDirection = -Vector3.UnitY;
@@ -210,7 +209,7 @@ namespace Solletra{
 						RandPos(V2Ary),
 						null,
 						jC.getRGBColorFromHLS(Hue,0.9f,0.5f),
-						ColorNo+1,PI,(GameGlobals.CPUNum>=(4)?(I+4):GameGlobals.CPUNum));
+						ColorNo+1,PI,(GameGlobals.CPUNum>=4?(I+4):GameGlobals.CPUNum));
 					ColorNo++;
 					GameGlobals.PlayerList.AddLast(PI.Player);
 				}

@@ -179,7 +179,7 @@ namespace Solletra
 			BrushBurst =new RectangleBrush( ( int )( Sikaku.Width  * WkBurstWAI ),
 										    ( int )( Sikaku.Height * WkBurstWAI ),
 										    GameGlobals.BlackZero,
-											new Color( ( byte )255, ( byte )255, ( byte )255, ( byte )255 )
+											new Color( 255, 255, 255, 255 )
 										  );
 			BrushBurst.Load( GameGlobals.Screens.GraphicsDevice );
 
@@ -188,7 +188,7 @@ namespace Solletra
 										  ( int )( Sikaku.Width  * WkDashWAI ),
 										  ( int )( Sikaku.Height * WkDashWAI ),
 											GameGlobals.BlackZero,
-											new Color( ( byte )50, ( byte )120, ( byte )YarareBlendCnt )
+											new Color( 50, 120, YarareBlendCnt )
 										  );
 			BrushDash.Load( GameGlobals.Screens.GraphicsDevice );											  
 		}

@@ -19,7 +19,5 @@ namespace Solletra
         public bool NowWinF;
         public jAvatar Ava;
         public jPlayer Player;
-        // Constructors
-        public jPlayerInit() { }
     }
 }

@@ -213,7 +213,7 @@ namespace Solletra
                 nextCol.R = (byte)((0.5 + sin * 0.5) * 255);
                 nextCol.G = (byte)((0.5 + sin * 0.5) * 255);
                 nextCol.B = (byte)((0.5 + sin * 0.5) * 255);
-                nextCol.A = (byte)255;
+                nextCol.A = 255;
                 jC.FontDMgr.Add(new jFontBuf(jC.FontDMgr.UmeFont, jStr.ToString(), new Vector2(100, 100), nextCol, 1));
 
                 // While the movie plays, its current frame fills DestRectBai, and the method
@@ -341,7 +341,7 @@ namespace Solletra
             {
                 // A Start press on any of the four pads opens the sign-in guide for up to four
                 // profiles, online profiles only, unless the guide is already up.
-                if (jC.InputMgr.IsButtonPress((PlayerIndex)(j), Buttons.Start) && !Guide.IsVisible)
+                if (jC.InputMgr.IsButtonPress((PlayerIndex)j, Buttons.Start) && !Guide.IsVisible)
                 {
                     Guide.ShowSignIn(GameGlobals.maxLocalGamers, true);
                 }
